@@ -524,7 +524,7 @@ namespace DORVITRO.Camera
                     // Copies width*height bytes, which is one byte per pixel.
                     int size = (int)(width * height);
                     ret = System.Runtime.InteropServices.Marshal.AllocHGlobal(size);
-                    DORVITRO.Common.WindowsAPI.CopyMemory(ret, objIImageData.GetBuffer(), size);
+                    CopyMemory(ret, objIImageData.GetBuffer(), size);
                 }
 
                 // Destroy releases the SDK image, so the copy must come first.

@@ -1,5 +1,3 @@
-using DORVITRO.Config;
-
 namespace DORVITRO.Model
 {
     /// <summary>

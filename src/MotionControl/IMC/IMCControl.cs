@@ -8,7 +8,6 @@ using System.Threading.Tasks;
 using System.Windows;
 using DORVITRO.Common;
 using DORVITRO.DataBase;
-using DORVITRO.Log;
 using DORVITRO.MotionControl.Model;
 using DORVITRO.Util;
 
