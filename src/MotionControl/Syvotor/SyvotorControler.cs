@@ -422,7 +422,7 @@ namespace DORVITRO.MotionControl.Syvotor
                 MoveAbs(4, y2);
                 if (isWait)
                 {
-                    return PositionCheck(new int[] { 1, 2, 3, 4 }, new double[] { x, y, z, y2 });
+                    return PositionCheck(new int[] { 1, 2, 3, 4 }, new double[] { x, y, z, y2 }, 50, timeout);
                 }
                 return true;
             }
@@ -526,7 +526,7 @@ namespace DORVITRO.MotionControl.Syvotor
         {
             var posArr = new double[axisArr.Length];
             // Valid indexes are 1 (A), 2 (B) and 3 (C).
-            if(pointIdx<0 || pointIdx > 3)
+            if(pointIdx<1 || pointIdx > 3)
             {
                 MessageBox.Show("到达指定点失败，输入的点索引错误："+ pointIdx);
                 return false;
