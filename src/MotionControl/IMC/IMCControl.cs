@@ -106,9 +106,7 @@ namespace DORVITRO.MotionControl.IMC
         {
             var cardIdx = 0;
             var isSuccess = false;
-            // The bound is inclusive, so one index past findCardNum is tried; portNames[i] then
-            // needs an entry for that index too or it throws.
-            for (var i = 0; i <= findCardNum; i++)
+            for (var i = 0; i < findCardNum; i++)
             {
                 var imc = new IMCAPI();
                 if (imc.Open(i, 0) != IntPtr.Zero)
@@ -197,11 +195,15 @@ namespace DORVITRO.MotionControl.IMC
 
         public ConcurrentBag<ModuleState> GetStates()
         {
-            foreach (var it in imcList)
-                if (it.IsOpened())
-                {
-                    var stList = new ModuleState[it.NAxis];
-                }
+            states = new ConcurrentBag<ModuleState>();
+            // Axis numbers run card by card in list order: axis j of imcList[i] is i * NAxis + j.
+            for (var i = 0; i < imcList.Count; i++)
+                if (imcList[i].IsOpened())
+                    for (var j = 0; j < imcList[i].NAxis; j++)
+                    {
+                        var st = GetState(i * NAxis + j);
+                        if (st != null) states.Add(st);
+                    }
 
             return states;
         }
@@ -437,6 +439,7 @@ namespace DORVITRO.MotionControl.IMC
 
         public void StopHomeORG(int axisNO)
         {
+            imcList[GetCardIndex(axisNO)].StopHomeORG(GetAxisIdx(axisNO));
         }
 
         /// <summary>
@@ -490,7 +493,7 @@ namespace DORVITRO.MotionControl.IMC
 
         public int GetAxisNum()
         {
-            return 0;
+            return NAxis;
         }
 
         public bool SetOut(int cardIdx, int port, int data)

@@ -268,9 +268,8 @@ namespace DORVITRO.MotionControl.IMC
             double startVel1 = 1, double startVel2 = 1)
         {
             double[] startVels = null;
-            // Custom start speeds are used only when both differ from 1; if just one differs, both
-            // axes start at 1.
-            if (startVel1 != 1 && startVel2 != 1)
+            // Custom start speeds are passed on when either differs from 1.
+            if (startVel1 != 1 || startVel2 != 1)
             {
                 startVels = new double[2] { startVel1, startVel2 };
             }
