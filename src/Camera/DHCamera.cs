@@ -413,9 +413,8 @@ namespace DORVITRO.Camera
             ulong NativeTimestampInitLatchReset = 0x900098;
             uint write_len = 4;
             byte[] buffer = new byte[write_len];
-            // The cast applies before the multiply, so a gain of 2.7 writes 20. The register
-            // receives 4 bytes.
-            buffer = BitConverter.GetBytes((int)gain * 10);
+            // The register receives the gain times 10 (2.7 writes 27) in 4 bytes.
+            buffer = BitConverter.GetBytes((int)(gain * 10));
 
             objIGXFeatureControl.WritePort(NativeTimestampInitLatchReset, buffer, write_len);
         }
