@@ -118,7 +118,7 @@ namespace DORVITRO.Model
         }
 
         /// <summary>
-        /// isDispose is accepted but not used here; the image is not disposed on this path.
+        /// Sets StdDev from the Sobel measure; disposes the image afterwards when isDispose is true.
         /// </summary>
         public void GetMeanStd(Image<Gray, byte> gray, bool isDispose=false)
         {
@@ -129,6 +129,10 @@ namespace DORVITRO.Model
             catch(Exception ex)
             {
                 Trace.OnException(ex, "在FocusFrame.GetMeanStd");
+            }
+            if (isDispose)
+            {
+                gray?.Dispose();
             }
         }
 
