@@ -94,7 +94,7 @@ namespace DORVITRO.DataBase
         /// <summary>
         /// Returns the number of rows deleted. Returns 0 both for no match and for any error.
         /// </summary>
-        public static int Delete(int time)
+        public static int Delete(long time)
         {
             try
             {

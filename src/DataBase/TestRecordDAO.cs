@@ -125,7 +125,7 @@ namespace DORVITRO.DataBase
         /// <summary>
         /// Returns the number of rows deleted. Errors also return 0.
         /// </summary>
-        public static int Delete(int StartTime)
+        public static int Delete(long StartTime)
         {
             try
             {
