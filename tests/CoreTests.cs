@@ -90,6 +90,8 @@ namespace DORVITRO.Tests
         {
             Assert.Equal(new Size(800, 400), ControlUtil.GetControlSize(new Size(2000, 1000), new Size(1000, 400), out double wide));
             Assert.Equal(0.4, wide);
+            Assert.Equal(new Size(400, 800), ControlUtil.GetControlSize(new Size(1000, 2000), new Size(400, 1000), out double tall));
+            Assert.Equal(0.4, tall);
             Assert.Equal(new Size(300, 200), ControlUtil.GetControlSize(new Size(300, 200), new Size(400, 1000), out double none));
             Assert.Equal(1, none);
         }

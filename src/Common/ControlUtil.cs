@@ -50,14 +50,18 @@ namespace DORVITRO.Common
             }
             else
             {
-                // For sizes no wider than they are tall, only the height is compared against the
-                // limit.
                 if (iheight > maxHeightorWidth)
                 {
                     scaleLevel = maxHeightorWidth / size.Height;
                     iheight = maxHeightorWidth;
                     iwidth = (int)(iwidth * scaleLevel);
                 }    
+                if (size.Width * scaleLevel > maxWidthorHeight)
+                {
+                    scaleLevel = maxWidthorHeight / size.Width;
+                    iwidth = maxWidthorHeight;
+                    iheight = (int)(size.Height * scaleLevel);
+                }
             }
             return new Size(iwidth, iheight);
         }
