@@ -1,3 +1,4 @@
+using DORVITRO.Camera;
 using DORVITRO.Util;
 using Emgu.CV;
 using Emgu.CV.Structure;
@@ -49,6 +50,17 @@ namespace DORVITRO.Tests
             Assert.True(sharpScore > blurredScore, $"sharp {sharpScore} <= blurred {blurredScore}");
             Assert.True(blurredScore > 0);
             Assert.Equal(0, ImageProcess.GetStd_Sobel(flat, ""));
+        }
+    }
+
+    public class CameraTests
+    {
+        [Fact]
+        public void WriteGainWithNoCameraOpenDoesNothing()
+        {
+            var camera = new DHCameraBase();
+            camera.WriteGain(2.7);
+            Assert.Equal(-1, camera.GetGain());
         }
     }
 }

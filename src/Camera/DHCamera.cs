@@ -216,6 +216,7 @@ namespace DORVITRO.Camera
             objIGXStreamFeatureControl.GetEnumFeature("StreamBufferHandlingMode").SetValue("NewestOnly");
             objIGXStream.StartGrab();
             objIGXFeatureControl.GetCommandFeature("AcquisitionStart").Execute();
+            m_bIsSnap = true;
         }
 
         /// <summary>
@@ -271,11 +272,11 @@ namespace DORVITRO.Camera
                     if (null != objIGXFeatureControl)
                     {
                         objIGXFeatureControl.GetCommandFeature("AcquisitionStop").Execute();
-                        // With the feature control nulled, getters return -1 or 0 and setters do
-                        // nothing until the next Open.
-                        objIGXFeatureControl = null;
                     }
                 }
+                // With the feature control nulled, getters return -1 or 0 and setters do nothing
+                // until the next Open.
+                objIGXFeatureControl = null;
                 m_bIsSnap = false;
                 try
                 {
@@ -416,7 +417,10 @@ namespace DORVITRO.Camera
             // The register receives the gain times 10 (2.7 writes 27) in 4 bytes.
             buffer = BitConverter.GetBytes((int)(gain * 10));
 
-            objIGXFeatureControl.WritePort(NativeTimestampInitLatchReset, buffer, write_len);
+            if (null != objIGXFeatureControl)
+            {
+                objIGXFeatureControl.WritePort(NativeTimestampInitLatchReset, buffer, write_len);
+            }
         }
         /// <summary>
         /// Clamps to the device's Gain range. Returns false when no camera is open or the write
@@ -746,13 +750,13 @@ namespace DORVITRO.Camera
                     if (null != objIGXFeatureControl)
                     {
                         objIGXFeatureControl.GetCommandFeature("AcquisitionStop").Execute();
-                        objIGXFeatureControl = null;
                     }
                 }
             }
             catch (Exception)
             { }
 
+            objIGXFeatureControl = null;
             m_bIsSnap = false;
             try
             {
