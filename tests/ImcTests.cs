@@ -23,7 +23,9 @@ namespace DORVITRO.Tests
             imc.SetCard1(names[1]);
             Assert.Equal(names[1], imc.GetAllIMC()[0].PortName);
 
+            var card = imc.GetAllIMC()[0];
             Assert.True(imc.Close());
+            Assert.False(card.IsOpened());
             Assert.False(imc.IsOpen());
         }
     }

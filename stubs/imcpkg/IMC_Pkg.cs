@@ -202,11 +202,13 @@ namespace imcpkg
 
         public static IntPtr PKG_IMC_OpenX(int netcardsel, int imcid, int timeout, int openMode) => PKG_IMC_Open(netcardsel, imcid);
 
-        /// <summary>Forgets the handle; the caller frees it.</summary>
+        /// <summary>Forgets the handle and frees it.</summary>
         public static int PKG_IMC_Close(IntPtr h)
         {
             Card c;
-            return open.TryRemove(h, out c) ? 1 : Fail("invalid card handle 0x" + h.ToString("X"));
+            if (!open.TryRemove(h, out c)) return Fail("invalid card handle 0x" + h.ToString("X"));
+            Marshal.FreeHGlobal(h);
+            return 1;
         }
 
         public static IntPtr PKG_IMC_GetFunErrStrA() => Ansi(lastError);

@@ -284,15 +284,15 @@ namespace DORVITRO.MotionControl.IMC
         }
 
         /// <summary>
-        /// Returns true only when the close call returns exactly 1. CardOpen is cleared whatever
-        /// the result.
+        /// Returns true only when the close call returns exactly 1. CardOpen and the handle are
+        /// cleared whatever the result; the handle is the package's, released by its close call.
         /// </summary>
         public bool Close()
         {
             int ret = IMC_Pkg.PKG_IMC_Close(Handle);
             CardOpen = false;
             bool b = ret == 1 ? true : false;
-            Marshal.FreeHGlobal(Handle);
+            Handle = IntPtr.Zero;
             return b;
         }
 

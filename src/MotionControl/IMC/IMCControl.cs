@@ -21,7 +21,7 @@ namespace DORVITRO.MotionControl.IMC
     {
         /// <summary>
         /// Passed by ref to FindNetCard, which overwrites it with the count found; Open then loops
-        /// up to this count.
+        /// over the names read for them.
         /// </summary>
         private int findCardNum = 2;
         private List<string> portNames = new List<string>();
@@ -106,7 +106,7 @@ namespace DORVITRO.MotionControl.IMC
         {
             var cardIdx = 0;
             var isSuccess = false;
-            for (var i = 0; i < findCardNum; i++)
+            for (var i = 0; i < portNames.Count; i++)
             {
                 var imc = new IMCAPI();
                 if (imc.Open(i, 0) != IntPtr.Zero)
@@ -251,7 +251,7 @@ namespace DORVITRO.MotionControl.IMC
                 #region 正/负限位，原点信号，急停状态及报警信号
 
                 var axisSignalStates = new ushort[imc.NAxis, 6];
-                imc.GetAin(axisSignalStates);
+                if (imc.GetAin(axisSignalStates) == 0) return null;
                 // Sensor inputs are active low: a raw 0 means the limit, home or alarm signal is
                 // on.
                 st.IsOnPLim = axisSignalStates[imcAxisIdx, 0] == 0 ? true : false;
