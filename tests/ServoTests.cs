@@ -64,6 +64,10 @@ namespace DORVITRO.Tests
             Assert.True(fixture.Opened);
             Assert.Equal(4, SyvotorControler.GetMaxAxis());
             Assert.Equal(new ushort[] { 101, 102, 103, 104 }, SyvotorControler.Instance.Value.Mbs);
+            // A later failed open leaves the open line in use.
+            ServoDrive.Program.OpenPty(out string silentLine);
+            Assert.False(SyvotorControler.OpenPort(silentLine, 1));
+            Assert.NotNull(SyvotorControler.ReadState(1));
         }
 
         [Fact]
@@ -73,6 +77,9 @@ namespace DORVITRO.Tests
             Assert.Equal(UnitConverter.MMtoPulse(5, 16, 5), SyvotorControler.ReadState(1).Position);
             Assert.True(SyvotorControler.MoveRel(1, -2.0, true, 5, 1000));
             Assert.Equal(UnitConverter.MMtoPulse(3, 16, 5), SyvotorControler.ReadState(1).Position);
+            // Still relative: setting a position moves by it, and the wait ends there.
+            Assert.True(SyvotorControler.SetPos(1, 1.0, true, 5, 1000));
+            Assert.Equal(UnitConverter.MMtoPulse(4, 16, 5), SyvotorControler.ReadState(1).Position);
         }
 
         [Fact]
@@ -101,6 +108,11 @@ namespace DORVITRO.Tests
             var watch = Stopwatch.StartNew();
             Assert.False(SyvotorControler.PositionCheck(4, 123456, 20, 100));
             Assert.InRange(watch.ElapsedMilliseconds, 100, 5000);
+            // No drive answers on slave 9: each read fails, and the waits still end in false.
+            Axes.AddOrUpdate(new Axis { AxisNO = 9, Mince = 16, Lead = 5 });
+            Assert.False(SyvotorControler.PositionCheck(9, 100, 50, 50));
+            Assert.False(SyvotorControler.PositionCheck(new[] { 9 }, new[] { 1.0 }, 50, 50));
+            Assert.False(SyvotorControler.ToOrigin(new[] { 9 }, true, 50, 50));
         }
 
         [Fact]
@@ -110,6 +122,8 @@ namespace DORVITRO.Tests
             Assert.True(SyvotorControler.CheckLight(1));
             SyvotorControler.LightSwitch(1, false);
             Assert.False(SyvotorControler.CheckLight(1));
+            // The board has no light 20: the read fails and the light counts as off.
+            Assert.False(SyvotorControler.CheckLight(20));
         }
 
         [Fact]

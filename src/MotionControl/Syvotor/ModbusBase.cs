@@ -80,6 +80,7 @@ namespace DORVITRO.MotionControl.Syvotor
                 Parity = parity,
                 ReadTimeout = readTimeout
             };
+            IModbusMaster rtu;
             try
             {
                 if (!port.IsOpen)
@@ -91,10 +92,10 @@ namespace DORVITRO.MotionControl.Syvotor
                     port.DiscardOutBuffer();
                 }
 
-                master = ModbusSerialMaster.CreateRtu(port);     
+                rtu = ModbusSerialMaster.CreateRtu(port);     
                 // A probe read of one input register on the given slave; a timeout throws and
                 // lands in the catch, so only a drive that answers leaves the port kept.
-                if (master.ReadInputRegisters(slave, 0x0001, 0x0001) == null)
+                if (rtu.ReadInputRegisters(slave, 0x0001, 0x0001) == null)
                 {
                     return false;
                 }
@@ -107,9 +108,11 @@ namespace DORVITRO.MotionControl.Syvotor
                 return false;
             }
 
-            // CurPort is only replaced on success; a failed attempt leaves the previous port and
-            // master state untouched, though master has already been replaced.
+            // CurPort and master are only replaced on success, and the previous port is closed then;
+            // a failed attempt leaves the previous port and master untouched.
+            CurPort?.Close();
             CurPort = port;
+            master = rtu;
 
             return true;
         }
@@ -169,9 +172,8 @@ namespace DORVITRO.MotionControl.Syvotor
         {
             master?.ReadInputRegistersAsync((byte)slave, startAddr, length).ContinueWith(t =>
             {
-                // t.Result rethrows a read failure inside the continuation, so the callback never
-                // sees a failed read.
-                onReadAction(t.Result);
+                // A failed read reaches the callback as null, as the other reads return.
+                onReadAction(t.Exception == null ? t.Result : null);
             });
         }
         public bool[] ReadCoils(int slave, ushort startAddr, ushort length)

@@ -330,13 +330,15 @@ namespace DORVITRO.MotionControl.Syvotor
             var curAxis = Axes.Get(axis);
             //开环系统 
             int posInt = UnitConverter.MMtoPulse(pos, curAxis.Mince, curAxis.Lead);
+            // As in MoveRel, the wait target is the start position plus the offset.
+            int posTemp = isWait ? SyvotorControler.ReadState(axis).Position : 0;
             //指定脉冲数            
             SetPos(axis, posInt);
 
             if (isWait)
             {
                 //等待到位
-                return PositionCheck(axis, posInt, interval, timeout);
+                return PositionCheck(axis, posTemp + posInt, interval, timeout);
             }
             return true;
         }
@@ -458,8 +460,9 @@ namespace DORVITRO.MotionControl.Syvotor
                     for (int i = 0; i < axisArr.Length; i++)
                     {
                         var state = ReadState((byte)axisArr[i]);
-                        // Success needs every listed axis on its zero flag in the same pass.
-                        found = found && state.IsOnZero;
+                        // Success needs every listed axis on its zero flag in the same pass; a
+                        // failed read counts as not there yet.
+                        found = found && state != null && state.IsOnZero;
                     }
                     if (found)
                         return true;
@@ -577,7 +580,7 @@ namespace DORVITRO.MotionControl.Syvotor
                     var curAxis = Axes.Get(axis);
                     var moudleState = ReadState(id);
                     var posInt = UnitConverter.MMtoPulse(posArr[i], curAxis.Mince, curAxis.Lead);
-                    var curFound = posInt == moudleState.Position;
+                    var curFound = moudleState != null && posInt == moudleState.Position;
                     if (!curFound)
                     {
                         found = false;
@@ -621,7 +624,7 @@ namespace DORVITRO.MotionControl.Syvotor
                 //读取轴当前是否已到位
                 var moudleState = SyvotorControler.ReadState(axis);
 
-                if (posPulse == moudleState.Position)
+                if (moudleState != null && posPulse == moudleState.Position)
                 {
                     return true;
                 }
@@ -755,7 +758,8 @@ namespace DORVITRO.MotionControl.Syvotor
         public static bool CheckLight(byte lightId)
         {
             var bools = ReadCoils(5, lightId, 1);
-            return bools[0];
+            // A failed read gives null, and the light counts as off.
+            return bools != null && bools[0];
         }
 
         /// <summary>
