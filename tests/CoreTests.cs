@@ -40,9 +40,14 @@ namespace DORVITRO.Tests
             CultureInfo.CurrentCulture = CultureInfo.InvariantCulture;
             var epoch = DateTime.ParseExact(TimeUtil.ToFullDateTime(0), "yy/MM/dd HH:mm:ss.FFF", null);
             Assert.InRange(epoch, new DateTime(1969, 12, 31, 10, 0, 0), new DateTime(1970, 1, 1, 14, 0, 0));
-            long stamp = 1700000003004;
-            Assert.Equal(epoch.AddMilliseconds(stamp).ToString("HH:mm:ss.FFF"), TimeUtil.ToHMF(stamp));
-            Assert.Equal(epoch.AddMilliseconds(stamp).ToString("yy/MM/dd HH:mm:ss"), TimeUtil.ToDateTime(stamp));
+            // Each stamp takes the local offset of its own day: the test host runs in Europe/Berlin,
+            // where 1 July 2023 12:00 UTC is 14:00, not the 13:00 of the 1970 offset.
+            foreach (long stamp in new[] { 1700000003004, 1688212800000 })
+            {
+                var local = DateTimeOffset.FromUnixTimeMilliseconds(stamp).LocalDateTime;
+                Assert.Equal(local.ToString("HH:mm:ss.FFF"), TimeUtil.ToHMF(stamp));
+                Assert.Equal(local.ToString("yy/MM/dd HH:mm:ss"), TimeUtil.ToDateTime(stamp));
+            }
         }
 
         [Fact]

@@ -58,10 +58,10 @@ namespace DORVITRO.Util
 
         private static string ConvertFormat(long timestamp, string format)
         {
-            // Shifts the epoch to local time and then adds the value as milliseconds, so callers
-            // must pass milliseconds since 1970; a value of 3600000 gives 01:00 past the local
-            // epoch.
-            return System.TimeZone.CurrentTimeZone.ToLocalTime(StartTime).AddMilliseconds(timestamp).ToString(format);
+            // Adds the value as milliseconds to the epoch and then shifts to the local time of that
+            // moment, so callers must pass milliseconds since 1970; a value of 3600000 gives 01:00
+            // past the local epoch.
+            return System.TimeZone.CurrentTimeZone.ToLocalTime(StartTime.AddMilliseconds(timestamp)).ToString(format);
         }
         public static DateTime ConvertDateTime(long timestamp)
         {
