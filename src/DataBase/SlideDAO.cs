@@ -92,7 +92,8 @@ namespace DORVITRO.DataBase
         }
 
         /// <summary>
-        /// Returns the number of rows deleted. Returns 0 both for no match and for any error.
+        /// Returns the number of rows deleted. Returns 0 both for no match and for any error, which
+        /// is traced.
         /// </summary>
         public static int Delete(long time)
         {
@@ -103,8 +104,9 @@ namespace DORVITRO.DataBase
                 var result = sugarClient.Deleteable<Slide>().In(it => it.Time, time).ExecuteCommand();
                 return result;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                DORVITRO.Util.Trace.OnException(ex, "SlideDAO.Delete");
                 return 0;
             }
         }

@@ -123,7 +123,7 @@ namespace DORVITRO.DataBase
         }
 
         /// <summary>
-        /// Returns the number of rows deleted. Errors also return 0.
+        /// Returns the number of rows deleted. Errors also return 0, and are traced.
         /// </summary>
         public static int Delete(long StartTime)
         {
@@ -134,8 +134,9 @@ namespace DORVITRO.DataBase
                 var result = sugarClient.Deleteable<TestRecord>().In(it => it.StartTime, StartTime).ExecuteCommand();
                 return result;
             }
-            catch (Exception)
+            catch (Exception ex)
             {
+                DORVITRO.Util.Trace.OnException(ex, "TestRecordDAO.Delete");
                 return 0;
             }
         }
