@@ -108,8 +108,8 @@ namespace DORVITRO.MotionControl.Syvotor
                 return false;
             }
 
-            // CurPort and master are only replaced on success, and the previous port is closed then;
-            // a failed attempt leaves the previous port and master untouched.
+            // CurPort and master are only replaced on success, and the previous port is closed
+            // then; a failed attempt leaves the previous port and master untouched.
             CurPort?.Close();
             CurPort = port;
             master = rtu;
