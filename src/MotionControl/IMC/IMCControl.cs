@@ -415,11 +415,11 @@ namespace DORVITRO.MotionControl.IMC
         /// <param name="isWait"></param>
         public bool HomeORG(int axisNO, double tagVel, int dir, int edge, bool isWait, double startVel)
         {
-            var imcAxisIdx = GetCardIndex(axisNO);
+            var cardIdx = GetCardIndex(axisNO);
             var axisNoInCard = GetAxisIdx(axisNO);
             // Mode, source and filter arguments are fixed here; only direction, edge, speeds, wait
             // and axis come from the caller. True only when the card returns 1.
-            return imcList[imcAxisIdx].HomeORG(0, dir, 0, edge, 1, 1, 0, tagVel, startVel, isWait ? 1 : 0, axisNoInCard) == 1 ? true : false;
+            return imcList[cardIdx].HomeORG(0, dir, 0, edge, 1, 1, 0, tagVel, startVel, isWait ? 1 : 0, axisNoInCard) == 1 ? true : false;
         }
 
         /// <summary>
@@ -451,9 +451,9 @@ namespace DORVITRO.MotionControl.IMC
         /// <param name="isWait"></param>
         public void MoveRel(int axisNO, int pulse, double tagVel, bool isWait, double startVel)
         {
-            var imcAxisIdx = GetCardIndex(axisNO);
+            var cardIdx = GetCardIndex(axisNO);
             var axisNoInCard = GetAxisIdx(axisNO);
-            imcList[imcAxisIdx].MoveRel(axisNoInCard, pulse, tagVel, isWait, startVel);
+            imcList[cardIdx].MoveRel(axisNoInCard, pulse, tagVel, isWait, startVel);
         }
 
         /// <summary>
@@ -465,9 +465,9 @@ namespace DORVITRO.MotionControl.IMC
         /// <param name="isWait"></param>
         public void MoveAbs(int axisNO, int pos, double tagVel, bool isWait, double startVel)
         {
-            var imcAxisIdx = GetCardIndex(axisNO);
+            var cardIdx = GetCardIndex(axisNO);
             var axisNoInCard = GetAxisIdx(axisNO);
-            imcList[imcAxisIdx].MoveAbs(axisNoInCard, pos, tagVel, isWait, startVel);
+            imcList[cardIdx].MoveAbs(axisNoInCard, pos, tagVel, isWait, startVel);
         }
 
         /// <summary>
@@ -479,16 +479,16 @@ namespace DORVITRO.MotionControl.IMC
         /// <returns></returns>
         public bool MoveVel(int axisNO, double startSpeed, double targetSpeed)
         {
-            var imcAxisIdx = GetCardIndex(axisNO);
+            var cardIdx = GetCardIndex(axisNO);
             var axisNoInCard = GetAxisIdx(axisNO);
-            return imcList[imcAxisIdx].MoveVel(axisNoInCard, startSpeed, targetSpeed) == 1;
+            return imcList[cardIdx].MoveVel(axisNoInCard, startSpeed, targetSpeed) == 1;
         }
 
         public void SetSpeed(int axisNO, int speed)
         {
-            var imcAxisIdx = GetCardIndex(axisNO);
+            var cardIdx = GetCardIndex(axisNO);
             var axisNoInCard = GetAxisIdx(axisNO);
-            imcList[imcAxisIdx].SetSpeed(axisNoInCard, speed);
+            imcList[cardIdx].SetSpeed(axisNoInCard, speed);
         }
 
         public int GetAxisNum()
@@ -524,25 +524,25 @@ namespace DORVITRO.MotionControl.IMC
         /// <returns></returns>
         public bool ClearError(int axisNO)
         {
-            var imcAxisIdx = GetCardIndex(axisNO);
+            var cardIdx = GetCardIndex(axisNO);
             var axisNoInCard = GetAxisIdx(axisNO);
 
-            return imcList[imcAxisIdx].ClearError(axisNoInCard) == 1;
+            return imcList[cardIdx].ClearError(axisNoInCard) == 1;
         }
 
         public AxisConfig GetConfig(int axisNO)
         {
-            var imcAxisIdx = GetCardIndex(axisNO);
+            var cardIdx = GetCardIndex(axisNO);
             var axisNoInCard = GetAxisIdx(axisNO);
 
-            return imcList[imcAxisIdx].GetConfig(axisNoInCard);
+            return imcList[cardIdx].GetConfig(axisNoInCard);
         }
 
 
         public bool ClearIMC(int axisNO)
         {
-            var imcAxisIdx = GetCardIndex(axisNO);
-            return imcList[imcAxisIdx].ClearIMC() == 1;
+            var cardIdx = GetCardIndex(axisNO);
+            return imcList[cardIdx].ClearIMC() == 1;
         }
 
         public bool ClearAllIMC()
@@ -556,8 +556,8 @@ namespace DORVITRO.MotionControl.IMC
 
         public bool ClearAxis(int axisNO)
         {
-            var imcAxisIdx = GetCardIndex(axisNO);
-            return imcList[imcAxisIdx].ClearAxis(GetAxisIdx(axisNO)) == 1;
+            var cardIdx = GetCardIndex(axisNO);
+            return imcList[cardIdx].ClearAxis(GetAxisIdx(axisNO)) == 1;
         }
 
         public void OnIMCClose()

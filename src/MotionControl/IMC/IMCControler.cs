@@ -417,11 +417,11 @@ namespace DORVITRO.MotionControl.IMC
         /// <summary>
         ///     获取模拟量值
         /// </summary>
-        /// <param name="cartIdx"></param>
+        /// <param name="cardIdx"></param>
         /// <returns></returns>
-        public static ushort[] GetAin(int cartIdx)
+        public static ushort[] GetAin(int cardIdx)
         {
-            return instance.Value.GetAins(cartIdx);
+            return instance.Value.GetAins(cardIdx);
         }
 
         public static ushort[] GetGin(int cardIdx)
@@ -443,8 +443,8 @@ namespace DORVITRO.MotionControl.IMC
         public static bool GetPos(int axisNO, out double pos)
         {
             pos = -1;
-            var imcAxisIdx = instance.Value.GetCardIndex(axisNO);
-            if (imcAxisIdx == -1)
+            var cardIdx = instance.Value.GetCardIndex(axisNO);
+            if (cardIdx == -1)
             {
                 MessageBox.Show("获取位置失败");
                 return false;
