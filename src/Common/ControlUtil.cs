@@ -28,38 +28,38 @@ namespace DORVITRO.Common
         /// </summary>
         public static Size GetControlSize(Size size, Size maxSize, out double scaleLevel)
         {
-            int maxWidthorHeight = (int)maxSize.Width;
-            int maxHeightorWidth = (int)maxSize.Height;
+            int maxWidth = (int)maxSize.Width;
+            int maxHeight = (int)maxSize.Height;
             int iwidth = (int)size.Width;
             int iheight = (int)size.Height;
             scaleLevel = 1;
             if (iwidth > iheight)
             {
-                if (iwidth > maxWidthorHeight)
+                if (iwidth > maxWidth)
                 {
-                    scaleLevel = maxWidthorHeight / (double)iwidth;
-                    iwidth = maxWidthorHeight;
+                    scaleLevel = maxWidth / (double)iwidth;
+                    iwidth = maxWidth;
                     iheight = (int)(iheight * scaleLevel);
                 }
-                if (size.Height * scaleLevel > maxHeightorWidth)
+                if (size.Height * scaleLevel > maxHeight)
                 {
-                    scaleLevel = maxHeightorWidth / size.Height;
-                    iheight = maxHeightorWidth;
+                    scaleLevel = maxHeight / size.Height;
+                    iheight = maxHeight;
                     iwidth = (int)(size.Width * scaleLevel);
                 }
             }
             else
             {
-                if (iheight > maxHeightorWidth)
+                if (iheight > maxHeight)
                 {
-                    scaleLevel = maxHeightorWidth / size.Height;
-                    iheight = maxHeightorWidth;
+                    scaleLevel = maxHeight / size.Height;
+                    iheight = maxHeight;
                     iwidth = (int)(iwidth * scaleLevel);
                 }    
-                if (size.Width * scaleLevel > maxWidthorHeight)
+                if (size.Width * scaleLevel > maxWidth)
                 {
-                    scaleLevel = maxWidthorHeight / size.Width;
-                    iwidth = maxWidthorHeight;
+                    scaleLevel = maxWidth / size.Width;
+                    iwidth = maxWidth;
                     iheight = (int)(size.Height * scaleLevel);
                 }
             }
