@@ -381,8 +381,8 @@ namespace DORVITRO.MotionControl.Syvotor
             if (isWait)
             {
                 //读取轴当前位置
-                var moudleState = SyvotorControler.ReadState(axis);
-                posTemp = moudleState.Position;
+                var motorState = SyvotorControler.ReadState(axis);
+                posTemp = motorState.Position;
             }
             SyvotorControler.MoveRel(axis, posInt);
             if (isWait)
@@ -578,9 +578,9 @@ namespace DORVITRO.MotionControl.Syvotor
                     var axis = axisArr[i];
                     var id = (byte)axis;
                     var curAxis = Axes.Get(axis);
-                    var moudleState = ReadState(id);
+                    var motorState = ReadState(id);
                     var posInt = UnitConverter.MMtoPulse(posArr[i], curAxis.Mince, curAxis.Lead);
-                    var curFound = moudleState != null && posInt == moudleState.Position;
+                    var curFound = motorState != null && posInt == motorState.Position;
                     if (!curFound)
                     {
                         found = false;
@@ -622,9 +622,9 @@ namespace DORVITRO.MotionControl.Syvotor
             for (int overtime = 0; overtime < timeout; overtime += interval)
             {
                 //读取轴当前是否已到位
-                var moudleState = SyvotorControler.ReadState(axis);
+                var motorState = SyvotorControler.ReadState(axis);
 
-                if (moudleState != null && posPulse == moudleState.Position)
+                if (motorState != null && posPulse == motorState.Position)
                 {
                     return true;
                 }
@@ -664,18 +664,18 @@ namespace DORVITRO.MotionControl.Syvotor
         {
             try
             {
-                var eoRegisters = ReadStateBuffer(axisId);
-                if (eoRegisters == null) 
+                var registers = ReadStateBuffer(axisId);
+                if (registers == null) 
                     return null;
                 // Register 4 holds the status word. Each flag below reads one element of it.
-                var status = ByteConverter.BigEndian(eoRegisters[4]);//SYS_STATUS高8位
+                var status = ByteConverter.BigEndian(registers[4]);//SYS_STATUS高8位
                 // Registers 0 and 1 hold the speed as a float, which is truncated to int.
                 // Registers 2 and 3 hold the position as a signed 32-bit pulse count.
                 var data = new MotorState()
                 {
                     AxisId = (byte)axisId,
-                    Speed =(int)BitConverter.ToSingle(ByteConverter.BigEndian(eoRegisters[0], eoRegisters[1], 0), 0),
-                    Position= BitConverter.ToInt32(ByteConverter.BigEndian(eoRegisters[2], eoRegisters[3], 0), 0),
+                    Speed =(int)BitConverter.ToSingle(ByteConverter.BigEndian(registers[0], registers[1], 0), 0),
+                    Position= BitConverter.ToInt32(ByteConverter.BigEndian(registers[2], registers[3], 0), 0),
                     S1Flag = status[0] == 0x01 ? true : false,
                     S2Flag = status[1] == 0x01 ? true : false,
                     IsOnZero = status[7] == 0 ? false : true,
