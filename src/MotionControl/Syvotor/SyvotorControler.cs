@@ -73,7 +73,7 @@ namespace DORVITRO.MotionControl.Syvotor
             string portName = foundPort[0];
             // Slave address 1 is passed to OpenPort, and InitPort runs only after the open
             // succeeded.
-            if (OpenPort(portName, (byte)0x01))
+            if (OpenPort(portName, 0x01))
             {
                 InitPort();
                 return true;
@@ -259,7 +259,7 @@ namespace DORVITRO.MotionControl.Syvotor
             // The target is converted from mm to pulses with this axis's Mince and Lead. The wait
             // then polls every 5 ms.
             var posInt = UnitConverter.MMtoPulse(pos, curAxis.Mince, curAxis.Lead);
-            SyvotorControler.MoveAbs(axis, (int)(posInt));
+            SyvotorControler.MoveAbs(axis, posInt);
             if (isWait)
             {
                 //等待到位
@@ -447,7 +447,7 @@ namespace DORVITRO.MotionControl.Syvotor
                 return false;
             for (int i = 0; i < axisArr.Length; i++)
             {
-                ToOrigin((byte)axisArr[i]);
+                ToOrigin(axisArr[i]);
             }
             if (isWait)
             {
@@ -459,7 +459,7 @@ namespace DORVITRO.MotionControl.Syvotor
                     bool found = true;
                     for (int i = 0; i < axisArr.Length; i++)
                     {
-                        var state = ReadState((byte)axisArr[i]);
+                        var state = ReadState(axisArr[i]);
                         // Success needs every listed axis on its zero flag in the same pass; a
                         // failed read counts as not there yet.
                         found = found && state != null && state.IsOnZero;
@@ -576,9 +576,8 @@ namespace DORVITRO.MotionControl.Syvotor
                 for (byte i = 0; i < axisArr.Length; i++)
                 {
                     var axis = axisArr[i];
-                    var id = (byte)axis;
                     var curAxis = Axes.Get(axis);
-                    var motorState = ReadState(id);
+                    var motorState = ReadState(axis);
                     var posInt = UnitConverter.MMtoPulse(posArr[i], curAxis.Mince, curAxis.Lead);
                     var curFound = motorState != null && posInt == motorState.Position;
                     if (!curFound)
@@ -699,8 +698,7 @@ namespace DORVITRO.MotionControl.Syvotor
             {
                 // Reads six input registers from address 0, using the axis id as the slave
                 // address.
-                var buffer = ReadInputRegisters((byte)axisId, 0, 6);
-                return buffer;
+                return ReadInputRegisters(axisId, 0, 6);
             }
             catch (Exception err)
             {
@@ -769,8 +767,8 @@ namespace DORVITRO.MotionControl.Syvotor
         {
             // StopNow is sent first and then StopOrign, so both a running move and a running
             // homing are cancelled.
-            WriteRegister((byte)axis, 0, (ushort)Command.StopNow);
-            WriteRegister((byte)axis, 0, (ushort)Command.StopOrign);
+            WriteRegister(axis, 0, (ushort)Command.StopNow);
+            WriteRegister(axis, 0, (ushort)Command.StopOrign);
         }
 
         /// <summary>
@@ -796,7 +794,7 @@ namespace DORVITRO.MotionControl.Syvotor
             {
                 // These wrappers log and swallow every exception. Reads then return null and
                 // writes do nothing, so callers see no error.
-                return Instance.Value?.ReadHoldingRegisters((byte)slave, startAddr, length);
+                return Instance.Value?.ReadHoldingRegisters(slave, startAddr, length);
             }
             catch (Exception err)
             {
@@ -811,7 +809,7 @@ namespace DORVITRO.MotionControl.Syvotor
         {
             try
             {
-                return Instance.Value.ReadInputRegisters((byte)slave, startAddr, length);
+                return Instance.Value.ReadInputRegisters(slave, startAddr, length);
             }
             catch (Exception err)
             {
@@ -827,7 +825,7 @@ namespace DORVITRO.MotionControl.Syvotor
         {
             try
             {
-                return Instance.Value.ReadCoils((byte)slave, startAddr, length);
+                return Instance.Value.ReadCoils(slave, startAddr, length);
             }
             catch (Exception err)
             {
@@ -842,7 +840,7 @@ namespace DORVITRO.MotionControl.Syvotor
         {
             try
             {
-                Instance.Value.WriteRegister((byte)slave, startAddr, value);
+                Instance.Value.WriteRegister(slave, startAddr, value);
             }
             catch (Exception err)
             {
@@ -856,7 +854,7 @@ namespace DORVITRO.MotionControl.Syvotor
         {
             try
             {
-                Instance.Value.WriteRegisters((byte)slave, startAddr, data);
+                Instance.Value.WriteRegisters(slave, startAddr, data);
             }
             catch (Exception err)
             {
