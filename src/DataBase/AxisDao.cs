@@ -18,9 +18,7 @@ namespace DORVITRO.DataBase
                 SqlSugarClient db = new DB().Client;
                 // InSingle looks up by primary key; a missing axis gives null, and so does a
                 // database error after it is logged.
-                var res = db.Queryable<Axis>().InSingle(axisNO);
-
-                return res;
+                return db.Queryable<Axis>().InSingle(axisNO);
             }
             catch (Exception ex)
             {
@@ -66,7 +64,7 @@ namespace DORVITRO.DataBase
             try
             {
                 SqlSugarClient db = new DB().Client;
-                var res = db.Updateable<Axis>(a).Where(it => it.AxisNO == a.AxisNO).ExecuteCommand();
+                db.Updateable<Axis>(a).Where(it => it.AxisNO == a.AxisNO).ExecuteCommand();
             }
             catch (Exception ex)
             {
@@ -89,7 +87,7 @@ namespace DORVITRO.DataBase
                 return;
             }
             SqlSugarClient db = new DB().Client;
-            int res=db.Updateable<Axis>(a).Where(it => it.AxisNO == a.AxisNO).ExecuteCommand();
+            db.Updateable<Axis>(a).Where(it => it.AxisNO == a.AxisNO).ExecuteCommand();
         }
 
         /// <summary>
@@ -104,8 +102,7 @@ namespace DORVITRO.DataBase
                 SqlSugarClient db = new DB().Client;
                 // Returns the number of rows deleted; 0 both when nothing matched and when an
                 // exception was swallowed.
-                int r1 = db.Deleteable<Axis>().In(it => it.AxisNO, axisNO).ExecuteCommand();
-                return r1;
+                return db.Deleteable<Axis>().In(it => it.AxisNO, axisNO).ExecuteCommand();
             }
             catch { }
 
@@ -114,8 +111,7 @@ namespace DORVITRO.DataBase
 
         public static bool IsExists(int axisNO)
         {
-            SqlSugarClient db = new DB().Client;
-            return Query(axisNO) != null ? true : false;
+            return Query(axisNO) != null;
         }
     }
 }

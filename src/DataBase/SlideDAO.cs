@@ -19,9 +19,7 @@ namespace DORVITRO.DataBase
             {
                 DB client = new DB();
                 SqlSugarClient sugarClient = client.Client;
-                Slide sd;
-                sd = sugarClient.Queryable<Slide>().InSingle(time);
-                return sd;
+                return sugarClient.Queryable<Slide>().InSingle(time);
             }
             catch (Exception ex)
             {
@@ -45,7 +43,7 @@ namespace DORVITRO.DataBase
             {
                 DB client = new DB();
                 SqlSugarClient sugarClient = client.Client;
-                var result = sugarClient.Insertable(slide).ExecuteCommand();
+                sugarClient.Insertable(slide).ExecuteCommand();
             }
             catch (Exception ex)
             {
@@ -63,7 +61,7 @@ namespace DORVITRO.DataBase
             {
                 DB client = new DB();
                 SqlSugarClient sugarClient = client.Client;
-                var result = sugarClient.Updateable(slide).Where(it => it.Time == slide.Time).ExecuteCommand();
+                sugarClient.Updateable(slide).Where(it => it.Time == slide.Time).ExecuteCommand();
             }
             catch (Exception ex)
             {
@@ -87,7 +85,7 @@ namespace DORVITRO.DataBase
             {
                 DB client = new DB();
                 SqlSugarClient sugarClient = client.Client;
-                var result = sugarClient.Updateable(slide).Where(it => it.Time == slide.Time).ExecuteCommand();
+                sugarClient.Updateable(slide).Where(it => it.Time == slide.Time).ExecuteCommand();
             }
         }
 
@@ -101,8 +99,7 @@ namespace DORVITRO.DataBase
             {
                 DB client = new DB();
                 SqlSugarClient sugarClient = client.Client;
-                var result = sugarClient.Deleteable<Slide>().In(it => it.Time, time).ExecuteCommand();
-                return result;
+                return sugarClient.Deleteable<Slide>().In(it => it.Time, time).ExecuteCommand();
             }
             catch (Exception ex)
             {
@@ -121,8 +118,7 @@ namespace DORVITRO.DataBase
             DB client = new DB();
             SqlSugarClient sugarClient = client.Client;
             sugarClient.Deleteable<Slide>().With(SqlWith.RowLock).ExecuteCommand();
-            DB dbclient = new DB();
-            dbclient.ExecuteSql("VACUUM");
+            client.ExecuteSql("VACUUM");
         }
     }
 }

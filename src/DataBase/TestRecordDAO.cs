@@ -18,9 +18,7 @@ namespace DORVITRO.DataBase
             {
                 DB client = new DB();
                 SqlSugarClient sugarClient = client.Client;
-                TestRecord tr;
-                tr = sugarClient.Queryable<TestRecord>().InSingle(startTime);
-                return tr;
+                return sugarClient.Queryable<TestRecord>().InSingle(startTime);
             }
             catch (Exception ex)
             {
@@ -48,7 +46,7 @@ namespace DORVITRO.DataBase
                 DB client = new DB();
                 SqlSugarClient sugarClient = client.Client;
 
-                var result = sugarClient.Insertable(tr).ExecuteCommand();
+                sugarClient.Insertable(tr).ExecuteCommand();
             }
             catch (Exception ex)
             {
@@ -67,7 +65,7 @@ namespace DORVITRO.DataBase
                 DB client = new DB();
                 SqlSugarClient sugarClient = client.Client;
 
-                var result = sugarClient.Updateable(tr).Where(it =>
+                sugarClient.Updateable(tr).Where(it =>
                 it.StartTime == tr.StartTime).ExecuteCommand();
             }
             catch (Exception ex)
@@ -92,7 +90,7 @@ namespace DORVITRO.DataBase
                 DB client = new DB();
                 SqlSugarClient sugarClient = client.Client;
 
-                var result = sugarClient.Updateable(tr).Where(it =>
+                sugarClient.Updateable(tr).Where(it =>
                 it.StartTime == tr.StartTime).ExecuteCommand();
             }
         }
@@ -105,7 +103,7 @@ namespace DORVITRO.DataBase
         {
             DB client = new DB();
             SqlSugarClient sugarClient = client.Client;
-            var result = sugarClient.Updateable<TestRecord>()
+            sugarClient.Updateable<TestRecord>()
                 .SetColumns(it => new TestRecord() { Count = count })
                 .Where(it => it.StartTime == startTime).ExecuteCommand();
         }
@@ -117,7 +115,7 @@ namespace DORVITRO.DataBase
         {
             DB client = new DB();
             SqlSugarClient sugarClient = client.Client;
-            var result = sugarClient.Updateable<TestRecord>()
+            sugarClient.Updateable<TestRecord>()
                 .SetColumns(it => new TestRecord() { EndTime = endTime })
                 .Where(it => it.StartTime == startTime).ExecuteCommand();
         }
@@ -125,14 +123,13 @@ namespace DORVITRO.DataBase
         /// <summary>
         /// Returns the number of rows deleted. Errors also return 0, and are traced.
         /// </summary>
-        public static int Delete(long StartTime)
+        public static int Delete(long startTime)
         {
             try
             {
                 DB client = new DB();
                 SqlSugarClient sugarClient = client.Client;
-                var result = sugarClient.Deleteable<TestRecord>().In(it => it.StartTime, StartTime).ExecuteCommand();
-                return result;
+                return sugarClient.Deleteable<TestRecord>().In(it => it.StartTime, startTime).ExecuteCommand();
             }
             catch (Exception ex)
             {
@@ -150,8 +147,7 @@ namespace DORVITRO.DataBase
             DB client = new DB();
             SqlSugarClient sugarClient = client.Client;
             sugarClient.Deleteable<TestRecord>().With(SqlWith.RowLock).ExecuteCommand();
-            DB dbclient = new DB();
-            dbclient.ExecuteSql("VACUUM");
+            client.ExecuteSql("VACUUM");
         }
     }
 }
