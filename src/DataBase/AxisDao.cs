@@ -51,7 +51,7 @@ namespace DORVITRO.DataBase
             }
             catch(Exception ex)
             {
-                Util.Trace.OnException(ex, "ContactDao.cs:Insert");
+                Util.Trace.OnException(ex, "AxisDAO.Insert");
             }
         }
 

@@ -23,7 +23,7 @@ namespace DORVITRO.DataBase
             }
             catch (Exception ex)
             {
-                DORVITRO.Util.Trace.OnException(ex, "AxisDAO.Query");
+                DORVITRO.Util.Trace.OnException(ex, "SlideDAO.Query");
                 return null;
             }
         }
@@ -47,7 +47,7 @@ namespace DORVITRO.DataBase
             }
             catch (Exception ex)
             {
-                DORVITRO.Util.Trace.OnException(ex, "ContactDao.cs:Insert");
+                DORVITRO.Util.Trace.OnException(ex, "SlideDAO.Insert");
             }
         }
 

@@ -50,7 +50,7 @@ namespace DORVITRO.DataBase
             }
             catch (Exception ex)
             {
-                DORVITRO.Util.Trace.OnException(ex, "ContactDao.cs:Insert");
+                DORVITRO.Util.Trace.OnException(ex, "TestRecordDAO.Insert");
             }
         }
 
