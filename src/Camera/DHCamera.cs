@@ -413,9 +413,8 @@ namespace DORVITRO.Camera
         {
             ulong NativeTimestampInitLatchReset = 0x900098;
             uint write_len = 4;
-            byte[] buffer = new byte[write_len];
             // The register receives the gain times 10 (2.7 writes 27) in 4 bytes.
-            buffer = BitConverter.GetBytes((int)(gain * 10));
+            byte[] buffer = BitConverter.GetBytes((int)(gain * 10));
 
             if (null != objIGXFeatureControl)
             {
@@ -694,8 +693,7 @@ namespace DORVITRO.Camera
             if (null != objIGXFeatureControl)
             {
                 objIGXFeatureControl.GetEnumFeature("ExposureAuto").SetValue("Off");
-                double fValue = objIGXFeatureControl.GetFloatFeature("CurrentAcquisitionFrameRate").GetValue();
-                return fValue;
+                return objIGXFeatureControl.GetFloatFeature("CurrentAcquisitionFrameRate").GetValue();
             }
             else return 0;
         }

@@ -67,8 +67,7 @@ namespace DORVITRO.Util
         {
             // Unlike ConvertFormat this reads the value as seconds, not milliseconds, and converts
             // to local time after adding.
-            DateTime dt = StartTime.AddSeconds(timestamp).ToLocalTime();
-            return dt;
+            return StartTime.AddSeconds(timestamp).ToLocalTime();
         }
         public static string ToHM(long timestamp)
         {

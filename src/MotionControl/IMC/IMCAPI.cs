@@ -326,8 +326,7 @@ namespace DORVITRO.MotionControl.IMC
         public string GetFunErr()
         {
             IntPtr ptr = IMC_Pkg.PKG_IMC_GetFunErrStrA();
-            string s = Marshal.PtrToStringAnsi(ptr);
-            return s;
+            return Marshal.PtrToStringAnsi(ptr);
 
         }
 
@@ -347,8 +346,7 @@ namespace DORVITRO.MotionControl.IMC
 
         public int FindNetCard(byte[] info, ref int num)
         {
-            int n = IMC_Pkg.PKG_IMC_FindNetCard(info, ref num);
-            return n;
+            return IMC_Pkg.PKG_IMC_FindNetCard(info, ref num);
         }
 
         /// <summary>
@@ -495,8 +493,7 @@ namespace DORVITRO.MotionControl.IMC
             }
             else
             {
-                int n = IMC_Pkg.PKG_IMC_SetDAout(Handle, da, ch);
-                return n;
+                return IMC_Pkg.PKG_IMC_SetDAout(Handle, da, ch);
             }
 
         }
@@ -780,11 +777,7 @@ namespace DORVITRO.MotionControl.IMC
             }
             else
             {
-                int n = IMC_Pkg.PKG_IMC_Line_Pos(Handle, pos, axisNum, tgvel, endvel, wait, fifo);
-                if (n == 0)
-                {
-                }
-                return n;
+                return IMC_Pkg.PKG_IMC_Line_Pos(Handle, pos, axisNum, tgvel, endvel, wait, fifo);
             }
 
         }
@@ -810,11 +803,7 @@ namespace DORVITRO.MotionControl.IMC
         /// </summary>
         public int AxisMap(int[] axis, int num, int fifo)
         {
-            int n = IMC_Pkg.PKG_IMC_AxisMap(Handle, axis, num, fifo);
-            if (n == 0)
-            {
-            }
-            return n;
+            return IMC_Pkg.PKG_IMC_AxisMap(Handle, axis, num, fifo);
         }
 
         public int SetOut(int outPort, int data, int fifo)

@@ -101,8 +101,7 @@ namespace DORVITRO.MotionControl.IMC
         /// <returns></returns>
         public static ModuleState GetState(int axisIdx)
         {
-            var state = instance.Value.GetState(axisIdx);
-            return state;
+            return instance.Value.GetState(axisIdx);
         }
 
         /// <summary>
